@@ -1,0 +1,71 @@
+
+using UnityEngine;
+using System;
+
+namespace evteRio
+{
+	public class FixRenDec : MonoBehaviour
+	{
+
+		public static bool Fixed;
+
+
+		void OnApplicationPause ()
+		{
+
+			if (!Fixed) {
+				Debug.LogError ("FixRenDec - OnApplicationPause - begin");
+
+				Renderer[] Renderers = FindObjectsOfType (typeof	(UnityEngine.Renderer)) as Renderer[];
+
+				for (int i = 0; i < Renderers.Length; i++) {
+				
+					bool RUIN = false;
+				
+					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
+					
+						if (Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+							UVPaint.FIX (Renderers [i]);
+							RUIN = true;
+						}
+						
+					}
+				}
+			
+				Debug.LogError ("FixRenDec - OnApplicationPause - end");
+				Fixed = true;
+			}	
+		}
+
+
+		void OnApplicationFocus ()
+		{
+	
+			if (!Fixed) {
+
+				Renderer[] Renderers = FindObjectsOfType (typeof	(UnityEngine.Renderer)) as Renderer[];
+			
+				for (int i = 0; i < Renderers.Length; i++) {
+				
+					bool RUIN = false;
+								
+					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
+											
+						if (Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+							UVPaint.FIX (Renderers [i]);
+							RUIN = true;
+						}
+												
+					}
+				}
+
+				Fixed = true;
+				
+			}	
+		}
+
+	}
+	
+	
+	
+}

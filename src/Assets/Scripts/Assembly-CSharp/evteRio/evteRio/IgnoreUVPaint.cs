@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+namespace evteRio
+{
+	public class IgnoreUVPaint : MonoBehaviour {
+
+	}
+}

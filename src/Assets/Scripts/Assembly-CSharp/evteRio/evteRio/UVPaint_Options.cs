@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+namespace evteRio
+{
+	public class UVPaint_Options
+	{
+	
+	}
+}
