@@ -1,0 +1,26 @@
+Shader "evteRio/PC"
+{
+	Properties
+	{
+		_Color ("Color", Color) = (1, 1, 1, 1)
+		_Dec ("Decal", 2D) = "white" {}
+		_UVPosition ("UV Position", Vector) = (0, 0, 1, 1)
+		_DeepAngle ("Deep Angle", Range (0, 1)) = 0.5
+	}
+	SubShader
+	{
+		Tags { "Queue"="Transparent" }
+		Pass
+		{
+			Cull Off
+			ZWrite Off
+			ZTest Always
+			Blend SrcAlpha OneMinusSrcAlpha
+			CGPROGRAM
+			#pragma vertex vert
+			#pragma fragment frag
+			#include "UVPaint.cginc"
+			ENDCG
+		}
+	}
+}

@@ -1,0 +1,11 @@
+Shader "evteRio/emptyShader"
+{
+	SubShader
+	{
+		Pass
+		{
+			ColorMask 0
+			ZWrite Off
+		}
+	}
+}
