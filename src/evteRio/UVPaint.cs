@@ -412,7 +412,7 @@ public static void 	FIX (	Renderer 	REN,
 	private static void CommonSet ()
 	{
 		FixRenDec.Fixed=false;
-		if (fix != null) 
+		if (fix == null) 
 		{
 			fix= new GameObject ("fixalldec");
 			GameObject.DontDestroyOnLoad (fix);
