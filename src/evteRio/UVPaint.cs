@@ -398,9 +398,9 @@ public static void 	FIX (	Renderer 	REN,
 					File.WriteAllBytes(PathToSaveImage+REN.name+Shader_Property_Name+i+".png",PNG_Bytes);
 					
 					materials[i].SetTexture(Shader_Property_Name, T2);
+					for (int j=0;j<materials.Length;j++) 			materials[j].shader=shds[j];
 				}
 			}
-			for (int j=0;j<materials.Length;j++) 			materials[j].shader=shds[j];
 		}
 		REN.gameObject.layer=layer;
 		QuadRenderer.material.mainTexture = null;
