@@ -24,7 +24,7 @@ namespace evteRio
 				
 					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
 					
-						if (Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
 							UVPaint.FIX (Renderers [i]);
 							RUIN = true;
 						}
@@ -51,7 +51,7 @@ namespace evteRio
 								
 					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
 											
-						if (Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
 							UVPaint.FIX (Renderers [i]);
 							RUIN = true;
 						}
