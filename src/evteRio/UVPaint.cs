@@ -243,6 +243,7 @@ public static void 	FIX (	Renderer 	REN)
 		REN.gameObject.layer=igLayer;
 		projector.ignoreLayers = ~(1 << igLayer);
 		newcam.cullingMask = (1 << 31) | (1 << igLayer);
+		RestoreContainer RC=REN.GetComponent<RestoreContainer>();
 		List<Shader> shds = new List<Shader>();
 		for (int j=0;j<REN.materials.Length;j++)
 		{shds.Add(REN.materials[j].shader);}
@@ -283,7 +284,7 @@ public static void 	FIX (	Renderer 	REN)
 			RenderTexture.active = null;
 			Destroy (ren);
 
-			if (!REN.materials[i].mainTexture.name.Equals ("TotalRen") ) Destroy (REN.materials[i].mainTexture );
+			if (RC==null || !RC.Texture_by_Property.Exists (Tex_by_Name => Tex_by_Name.ContainsValue (REN.materials[i].mainTexture))) Destroy (REN.materials[i].mainTexture );
 			REN.materials[i].mainTexture = T2;
 			
 			
@@ -390,7 +391,7 @@ public static void 	FIX (	Renderer 	REN,
 					Destroy (ren);
 					
 					
-					if (!Tex.name.Equals ("TotalRen") ) 
+					if (!RST.Texture_by_Property[i].ContainsValue (Tex)) 
 						Destroy (Tex);
 					
 					var PNG_Bytes=T2.EncodeToPNG();
@@ -583,7 +584,7 @@ public static void 	FIX (	Renderer 	REN,
 					
 					newcam.targetTexture=ren;
 					newcam.Render ();		
-					if (!ren2[i].material.mainTexture.name.Equals ("TotalRen") &&!ren2[i].material.mainTexture.name.Equals ("TotalFor" )) 
+					if (ren2[i].material.mainTexture != RC.Textures[0]) 
 						Destroy (ren2[i].material.mainTexture );
 					
 					ren2[i].material.mainTexture =ren;
@@ -633,7 +634,7 @@ public static void 	FIX (	Renderer 	REN,
 						
 						newcam.targetTexture=ren;
 						newcam.Render ();		
-						if (!ren2[i].materials[j].mainTexture.name.Equals ("TotalRen") &&!ren2[i].materials[j].mainTexture.name.Equals ("TotalFor" )) Destroy (ren2[i].materials[j].mainTexture );
+						if (ren2[i].materials[j].mainTexture != RC.Textures[j]) Destroy (ren2[i].materials[j].mainTexture );
 						
 						ren2[i].materials[j].mainTexture =ren;
 						
@@ -732,7 +733,7 @@ public static void 	FIX (	Renderer 	REN,
 					
 					newcam.targetTexture=ren;
 					newcam.Render ();		
-					if (!ren2[i].material.mainTexture.name.Equals ("TotalRen") &&!ren2[i].material.mainTexture.name.Equals ("TotalFor" )) Destroy (ren2[i].material.mainTexture );
+					if (ren2[i].material.mainTexture != RC.Textures[0]) Destroy (ren2[i].material.mainTexture );
 					ren2[i].material.mainTexture =ren;
 				  	
 					
@@ -775,7 +776,7 @@ public static void 	FIX (	Renderer 	REN,
 						
 						newcam.targetTexture=ren;
 						newcam.Render ();		
-						if (!ren2[i].materials[j].mainTexture.name.Equals ("TotalRen") &&!ren2[i].materials[j].mainTexture.name.Equals ("TotalFor" )) Destroy (ren2[i].materials[j].mainTexture );
+						if (ren2[i].materials[j].mainTexture != RC.Textures[j]) Destroy (ren2[i].materials[j].mainTexture );
 						
 						ren2[i].materials[j].mainTexture =ren;
 			
@@ -839,7 +840,7 @@ public static void 	FIX (	Renderer 	REN,
 
 		projector.material.SetVector ("_UVPosition", UVPosition);
 
-		projector.material.color=new Color (1,1,1,Decal_Color.a*Normalized_Alpha);
+		projector.material.color=new Color (1,1,1,(ColorStarted && AlphaStarted) ? Decal_Color.a : Decal_Color.a*Normalized_Alpha);
 		newcam.orthographicSize = projector.orthographicSize ;	
 
 		RenderTexture ren;
@@ -903,7 +904,7 @@ public static void 	FIX (	Renderer 	REN,
 
 							newcam.targetTexture=ren;
 							newcam.Render ();		
-							if (!Tex.name.Equals ("TotalRen") &&!Tex.name.Equals ("TotalFor" )) 
+							if (Tex != RC.Texture_by_Property[0][Shader_Property_Name]) 
 								Destroy (Tex );
 							smds[0].SetTexture (Shader_Property_Name,ren);	
 							
@@ -947,7 +948,7 @@ public static void 	FIX (	Renderer 	REN,
 								
 								newcam.targetTexture=ren;
 								newcam.Render ();		
-								if (!Tex.name.Equals ("TotalRen") &&!Tex.name.Equals ("TotalFor" )) 
+								if (Tex != RC.Texture_by_Property[j][Shader_Property_Name]) 
 									Destroy (Tex );
 								
 								smds[j].SetTexture (Shader_Property_Name,ren);
@@ -1092,7 +1093,8 @@ public static void 	FIX (	Renderer 	REN,
 
 		projector.material.SetVector ("_UVPosition", UVPosition);
 
-		Decal_Color.a*=Normalized_Alpha;
+		if (!ColorStarted || !AlphaStarted)
+			Decal_Color.a*=Normalized_Alpha;
 		projector.material.color = Decal_Color;
 		newcam.orthographicSize = projector.orthographicSize ;	
 		orthographicSize*=2;	
@@ -1187,7 +1189,7 @@ public static void 	FIX (	Renderer 	REN,
 						
 						newcam.targetTexture=ren;
 						newcam.Render ();		
-						if (!Tex.name.Equals ("TotalRen") &&!Tex.name.Equals ("TotalFor" )) 
+						if (Tex != RC.Texture_by_Property[0][Shader_Property_Name]) 
 							Destroy (Tex );
 						
 						smds[0].SetTexture (Shader_Property_Name,ren);
@@ -1260,7 +1262,7 @@ public static void 	FIX (	Renderer 	REN,
 							
 							newcam.targetTexture=ren;
 							newcam.Render ();		
-							if (!Tex.name.Equals ("TotalRen") &&!Tex.name.Equals ("TotalFor" )) 
+							if (Tex != RC.Texture_by_Property[j][Shader_Property_Name]) 
 								Destroy (Tex );
 							
 							smds[j].SetTexture (Shader_Property_Name,ren);
