@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BigGustave;
 using UnityEngine;
 using evteRio;
@@ -35,6 +36,8 @@ public class UVPaintTests
 
 	static void Paint (GameObject target, params UVPaint_Options[] options) => UVPaint.Create (target, Spot, Quaternion.identity, Decal, options);
 
+	static Color DecalColor => ((Material)typeof (UVPaint).GetField ("WorkMaterial", BindingFlags.NonPublic | BindingFlags.Static).GetValue (null)).color;
+
 	[Fact]
 	public void CreateReplacesTheTextureWithARenderTextureAndKeepsTheOriginal ()
 	{
@@ -44,6 +47,9 @@ public class UVPaintTests
 		RenderTexture painted = Assert.IsType<RenderTexture> (MainTexture (cube));
 		Assert.Equal (("TotalRen", 128, 64), (painted.name, painted.width, painted.height));
 		Assert.Same (original, Saved (cube));
+		Assert.True (original);
+		Paint (wall);
+		Assert.False (painted);
 	}
 
 	[Fact]
@@ -67,6 +73,7 @@ public class UVPaintTests
 		{
 			Assert.Equal ("TotalRen", MainTexture (cube, i).name);
 			Assert.Same (originals[i], Saved (cube, i));
+			Assert.True (originals[i]);
 		}
 	}
 
@@ -101,18 +108,30 @@ public class UVPaintTests
 		UVPaint.Create (new[] { beside }, Spot, Quaternion.identity, Decal);
 		Assert.Equal ("TotalRen", MainTexture (cube).name);
 		Assert.Equal ("Bricks0", MainTexture (beside).name);
+
+		Paint (wall, UVPaint.DecalColor (Color.white), UVPaint.NormalizedAlpha (.5f));
+		Assert.Equal (.5f, DecalColor.a);
+		UVPaint.Restore (wall, Spot, Quaternion.identity, Decal, UVPaint.NormalizedAlpha (.5f), UVPaint.DecalColor (Color.white));
+		Assert.Equal (.5f, DecalColor.a);
 	}
 
 	[Fact]
 	public void RestoreRepaintsOnlyRenderersThatHoldARestoreContainer ()
 	{
-		Renderer cube = Cube (0), unpainted = Cube (0);
-		UVPaint.Create (new[] { cube }, Spot, Quaternion.identity, Decal);
-		Texture painted = MainTexture (cube);
+		Renderer cube = Cube (0), unpainted = Cube (0), two = Cube (0, 2);
+		Texture original = MainTexture (cube);
+		UVPaint.Create (new[] { cube, two }, Spot, Quaternion.identity, Decal);
+		Texture painted = MainTexture (cube), paintedSecond = MainTexture (two, 1);
 		UVPaint.Restore (wall, Spot, Quaternion.identity, Decal);
 		Assert.NotSame (painted, MainTexture (cube));
+		Assert.False (painted);
+		Assert.False (paintedSecond);
 		Assert.Equal ("TotalRen", MainTexture (cube).name);
 		Assert.Equal ("Bricks0", MainTexture (unpainted).name);
+
+		UVPaint.FullRestore (wall);
+		UVPaint.Restore (wall, Spot, Quaternion.identity, Decal);
+		Assert.True (original);
 	}
 
 	[Fact]
@@ -150,10 +169,17 @@ public class UVPaintTests
 	public void FixBakesEachMaterialIntoATexture2D ()
 	{
 		Renderer cube = Cube (0, 2);
+		Texture original = MainTexture (cube);
 		Paint (wall);
+		Texture painted = MainTexture (cube);
 		UVPaint.FIX (cube);
 		for (int i = 0; i < 2; i++)
 			Assert.Equal ("TotalFor", Assert.IsType<Texture2D> (MainTexture (cube, i)).name);
+		Assert.False (painted);
+
+		UVPaint.FullRestore (wall);
+		UVPaint.FIX (cube);
+		Assert.True (original);
 	}
 
 	[Fact]
@@ -167,6 +193,10 @@ public class UVPaintTests
 		Assert.Equal (new[] { "Cube0_MainTex0.png", "Cube0_MainTex1.png" }, Directory.GetFiles (folder).Select (Path.GetFileName).Order ());
 		Assert.Equal (128, Png.Open (File.ReadAllBytes (Path.Combine (folder, "Cube0_MainTex1.png"))).Width);
 		Assert.Equal ("TotalFor", MainTexture (cube, 1).name);
+
+		UVPaint.FullRestore (wall);
+		UVPaint.FIX (cube, folder);
+		Assert.True (Saved (cube));
 	}
 
 	static void Deliver (string message)
@@ -179,6 +209,7 @@ public class UVPaintTests
 	public void FixRenDecBakesPaintOncePerPaintWhenTheGamePauses ()
 	{
 		Renderer cube = Cube (0);
+		Cube (3).sharedMaterials = new Material[1];
 		Paint (wall);
 		Paint (wall);
 		Assert.Single (UnityEngine.Object.FindObjectsOfType (typeof (FixRenDec)));
@@ -194,6 +225,7 @@ public class UVPaintTests
 	public void FixRenDecBakesPaintWhenTheGameRegainsFocus ()
 	{
 		Renderer cube = Cube (0);
+		Cube (3).sharedMaterials = new Material[1];
 		Paint (wall);
 		Deliver ("OnApplicationFocus");
 		Assert.Equal ("TotalFor", MainTexture (cube).name);
@@ -207,17 +239,21 @@ public class UVPaintTests
 		UVPaint.Create (wall, Spot, Quaternion.identity, Decal, false, 1, Color.white);
 		Assert.Equal ("TotalRen", MainTexture (cube, 1).name);
 		Assert.Same (original, cube.GetComponent<RestoreContainer> ().Textures[1]);
+		Assert.True (original);
 	}
 
 	[Fact]
 	public void LegacyRestoreRepaintsOnlyRenderersThatHoldARestoreContainer ()
 	{
-		Renderer cube = Cube (0);
+		Renderer cube = Cube (0), two = Cube (0, 2);
 		UVPaint.Create (wall, Spot, Quaternion.identity, Decal, false, 1, Color.white);
-		Texture painted = MainTexture (cube);
+		Texture painted = MainTexture (cube), paintedSecond = MainTexture (two, 1);
 		Renderer unpainted = Cube (0);
 		UVPaint.Restore (wall, Spot, Quaternion.identity, Decal, 1, 1);
 		Assert.NotSame (painted, MainTexture (cube));
+		Assert.False (painted);
+		Assert.False (paintedSecond);
+		Assert.True (cube.GetComponent<RestoreContainer> ().Textures[0]);
 		Assert.Equal ("TotalRen", MainTexture (cube).name);
 		Assert.Equal ("Bricks0", MainTexture (unpainted).name);
 	}

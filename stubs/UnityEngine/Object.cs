@@ -10,11 +10,15 @@ namespace UnityEngine
 	public class Object
 	{
 		public virtual string name { get; set; } = "";
+		private bool destroyed;
 
-		public static implicit operator bool (Object o) => o is not null;
+		// As in Unity, a destroyed object tests false.
+		public static implicit operator bool (Object o) => o is not null && !o.destroyed;
 
 		public static void Destroy (Object obj)
 		{
+			if (obj is not null)
+				obj.destroyed = true;
 			if (obj is Component c)
 				c.gameObject.components.Remove (c);
 			else if (obj is GameObject g)
