@@ -20,13 +20,13 @@ namespace evteRio
 
 				for (int i = 0; i < Renderers.Length; i++) {
 				
-					bool RUIN = false;
+					bool RendererFixed = false;
 				
 					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
 					
-						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RendererFixed) {
 							UVPaint.FIX (Renderers [i]);
-							RUIN = true;
+							RendererFixed = true;
 						}
 						
 					}
@@ -47,13 +47,13 @@ namespace evteRio
 			
 				for (int i = 0; i < Renderers.Length; i++) {
 				
-					bool RUIN = false;
+					bool RendererFixed = false;
 								
 					for (int ii = 0; ii < (Renderers [i].sharedMaterials).Length; ii++) {
 											
-						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RUIN) {
+						if (Renderers [i].sharedMaterials [ii] && Renderers [i].sharedMaterials [ii].mainTexture && Renderers [i].sharedMaterials [ii].mainTexture.name.Equals ("TotalRen") && !RendererFixed) {
 							UVPaint.FIX (Renderers [i]);
-							RUIN = true;
+							RendererFixed = true;
 						}
 												
 					}
