@@ -139,77 +139,77 @@ public static void Brush 	(			GameObject 	TargetGameObject,
  		Plane[] frustumPlains = GeometryUtility.CalculateFrustumPlanes (newcam);
 		int igLayer=32;
 		
-		Renderer[] ren2 = TargetGameObject.GetComponentsInChildren<Renderer> ();
+		Renderer[] rends = TargetGameObject.GetComponentsInChildren<Renderer> ();
 		projector.gameObject.layer = 31;
 
-		for (int i=0; i<ren2.Length; i++)
+		for (int i=0; i<rends.Length; i++)
 		{
-			if ((ren2[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, ren2[i].bounds))
+			if ((rends[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, rends[i].bounds))
 			{
-				int layer = ren2[i].gameObject.layer;
+				int layer = rends[i].gameObject.layer;
 				igLayer--;
-				ren2[i].gameObject.layer=igLayer;
+				rends[i].gameObject.layer=igLayer;
 				projector.ignoreLayers = ~(1 << igLayer);			  
 		 		newcam.cullingMask = (1 << 31) | (1 << igLayer);
 
 				bool RestorationNeed = false;
 				RestoreContainer RC=null;
-				if ((RC=ren2[i].GetComponent<RestoreContainer>())==null)
+				if ((RC=rends[i].GetComponent<RestoreContainer>())==null)
 				{
-					RC=ren2[i].gameObject.AddComponent<RestoreContainer>();
+					RC=rends[i].gameObject.AddComponent<RestoreContainer>();
 					RestorationNeed=true;
 				}
-				if (RestorationNeed)		RC.Textures=new Texture[ren2[i].materials.Length];
+				if (RestorationNeed)		RC.Textures=new Texture[rends[i].materials.Length];
 
 
 				List<Shader> shaders = new List<Shader>();
-				for (int j=0; j<ren2[i].materials.Length; j++)
+				for (int j=0; j<rends[i].materials.Length; j++)
 				{
-					shaders.Add (ren2[i].materials[j].shader);
+					shaders.Add (rends[i].materials[j].shader);
 					 
 				}
-				for (int j=0;j<ren2[i].materials.Length;j++)
+				for (int j=0;j<rends[i].materials.Length;j++)
 				{
-					Shader shd = ren2[i].materials[j].shader;			ren2[i].materials[j].shader=EmptyShader;									
+					Shader shd = rends[i].materials[j].shader;			rends[i].materials[j].shader=EmptyShader;									
 					
-					for (int k=0;k<ren2[i].materials.Length;k++)
+					for (int k=0;k<rends[i].materials.Length;k++)
 					{
-						if (ren2[i].materials[k] != ren2[i].materials[j])
+						if (rends[i].materials[k] != rends[i].materials[j])
 						{
-							ren2[i].materials[k].shader=IgnoreProjector;
+							rends[i].materials[k].shader=IgnoreProjector;
 						}
 					}
 					
-					if (!ren2[i].materials[j].mainTexture) ren2[i].materials[j].mainTexture=new Texture2D(512,512);
+					if (!rends[i].materials[j].mainTexture) rends[i].materials[j].mainTexture=new Texture2D(512,512);
 					
 					if (RestorationNeed)
 					{
-						RC.Textures[j]=ren2[i].materials[j].mainTexture;
+						RC.Textures[j]=rends[i].materials[j].mainTexture;
 						
 					}					
 					
-					ren = new RenderTexture (ren2[i].materials[j].mainTexture.width,ren2[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
+					ren = new RenderTexture (rends[i].materials[j].mainTexture.width,rends[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
 					ren.name="TotalRen";
 					ren.wrapMode=TextureWrapMode.Repeat; 
 					
-					projector.material.mainTexture = ren2[i].materials[j].mainTexture;
+					projector.material.mainTexture = rends[i].materials[j].mainTexture;
 					projector.material.SetTexture ("_Dec", Decal);
 					
 					newcam.targetTexture=ren;
 					newcam.Render ();		
-					if (!ren2[i].materials[j].mainTexture.name.Equals ("TotalRen") &&!ren2[i].materials[j].mainTexture.name.Equals ("TotalFor" )) Destroy (ren2[i].materials[j].mainTexture );
+					if (!rends[i].materials[j].mainTexture.name.Equals ("TotalRen") &&!rends[i].materials[j].mainTexture.name.Equals ("TotalFor" )) Destroy (rends[i].materials[j].mainTexture );
 					
-					ren2[i].materials[j].mainTexture =ren;
+					rends[i].materials[j].mainTexture =ren;
 				
 			  		
-					ren2[i].materials[j].shader=shd;				
+					rends[i].materials[j].shader=shd;				
 				}
 				
-				for (int j=0; j<ren2[i].materials.Length; j++)
+				for (int j=0; j<rends[i].materials.Length; j++)
 				{
-					ren2[i].materials[j].shader=shaders[j];
+					rends[i].materials[j].shader=shaders[j];
 				}
-				ren2[i].gameObject.layer=layer;
+				rends[i].gameObject.layer=layer;
 			}
 		}
 		projector.material = null;
@@ -244,9 +244,9 @@ public static void 	FIX (	Renderer 	REN)
 		projector.ignoreLayers = ~(1 << igLayer);
 		newcam.cullingMask = (1 << 31) | (1 << igLayer);
 		RestoreContainer RC=REN.GetComponent<RestoreContainer>();
-		List<Shader> shds = new List<Shader>();
+		List<Shader> shaders = new List<Shader>();
 		for (int j=0;j<REN.materials.Length;j++)
-		{shds.Add(REN.materials[j].shader);}
+		{shaders.Add(REN.materials[j].shader);}
 
 
 
@@ -293,7 +293,7 @@ public static void 	FIX (	Renderer 	REN)
 	
 			
 		}
-		for (int j=0;j<REN.materials.Length;j++) 			REN.materials[j].shader=shds[j];
+		for (int j=0;j<REN.materials.Length;j++) 			REN.materials[j].shader=shaders[j];
 		REN.gameObject.layer=layer;
 		QuadRenderer.material.mainTexture = null;
 		projector.material = null;
@@ -336,17 +336,17 @@ public static void 	FIX (	Renderer 	REN,
 	  	if (RST!=null)
 		{
 			materials=REN.sharedMaterials;				 
-			List<Shader> shds = new List<Shader>();
+			List<Shader> shaders = new List<Shader>();
 			for (int j=0;j<materials.Length;j++)
-			{shds.Add(materials[j].shader);}
+			{shaders.Add(materials[j].shader);}
 			
 
 			for (int i=0;i<materials.Length;i++)
 			{
 
-				for (var Tex_Name__List=RST.Texture_by_Property[i].GetEnumerator(); Tex_Name__List.MoveNext();)
+				for (var Tex_by_Name_Enumerator=RST.Texture_by_Property[i].GetEnumerator(); Tex_by_Name_Enumerator.MoveNext();)
 				{
-					Shader_Property_Name=Tex_Name__List.Current.Key;
+					Shader_Property_Name=Tex_by_Name_Enumerator.Current.Key;
 					if (!materials[i].HasProperty(Shader_Property_Name))				
 						continue;
 
@@ -399,7 +399,7 @@ public static void 	FIX (	Renderer 	REN,
 					File.WriteAllBytes(PathToSaveImage+REN.name+Shader_Property_Name+i+".png",PNG_Bytes);
 					
 					materials[i].SetTexture(Shader_Property_Name, T2);
-					for (int j=0;j<materials.Length;j++) 			materials[j].shader=shds[j];
+					for (int j=0;j<materials.Length;j++) 			materials[j].shader=shaders[j];
 				}
 			}
 		}
@@ -466,13 +466,13 @@ public static void 	FIX (	Renderer 	REN,
 			
 			Dec.gameObject.SetActive (true) ;
 			
-			GameObject ShadeCountPAB = Resources.Load ("ShadeCont") as GameObject;
-			ShadeCont ShadeCount = ShadeCountPAB.GetComponent<ShadeCont>();
+			GameObject ShadeContPrefab = Resources.Load ("ShadeCont") as GameObject;
+			ShadeCont ShadeContainer = ShadeContPrefab.GetComponent<ShadeCont>();
 			
-			PC = ShadeCount.PC;
+			PC = ShadeContainer.PC;
 
-			PCTwoSides = ShadeCount.PCTwoSides;			
-			PCRestore = ShadeCount.RestorePC;
+			PCTwoSides = ShadeContainer.PCTwoSides;			
+			PCRestore = ShadeContainer.RestorePC;
 			
 			WorkMaterial = new Material (PC);
 		}
@@ -538,118 +538,118 @@ public static void 	FIX (	Renderer 	REN,
 		int igLayer=32;
 		projector.gameObject.layer = 31;
 		
-		Renderer[] ren2 = TargetGameObject.GetComponentsInChildren<Renderer> ();
+		Renderer[] rends = TargetGameObject.GetComponentsInChildren<Renderer> ();
 		
-		for (int i=0; i<ren2.Length; i++)
+		for (int i=0; i<rends.Length; i++)
 		{
-			if ((ren2[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, ren2[i].bounds))
+			if ((rends[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, rends[i].bounds))
 			{
-				int layer = ren2[i].gameObject.layer;
+				int layer = rends[i].gameObject.layer;
 				igLayer--;
-				ren2[i].gameObject.layer=igLayer;
+				rends[i].gameObject.layer=igLayer;
 				projector.ignoreLayers = ~(1 << igLayer);			  
 		 		newcam.cullingMask = (1 << 31) | (1 << igLayer);
 				
 				bool RestorationNeed = false;
 				RestoreContainer RC=null;
-				if ((RC=ren2[i].GetComponent<RestoreContainer>())==null)
+				if ((RC=rends[i].GetComponent<RestoreContainer>())==null)
 				{
-					RC=ren2[i].gameObject.AddComponent<RestoreContainer>();
+					RC=rends[i].gameObject.AddComponent<RestoreContainer>();
 					RestorationNeed=true;
 				}		  
 				
 				
-				if (ren2[i].materials.Length==1)
+				if (rends[i].materials.Length==1)
 				{
-					Shader shd = ren2[i].material.shader;ren2[i].material.shader=EmptyShader;								
-					if (!ren2[i].material.mainTexture) ren2[i].material.mainTexture=new Texture2D(512,512);
+					Shader shd = rends[i].material.shader;rends[i].material.shader=EmptyShader;								
+					if (!rends[i].material.mainTexture) rends[i].material.mainTexture=new Texture2D(512,512);
 					
 					if (RestorationNeed)
 					{	
 						RC.Textures=new Texture[1];				
-						RC.Textures[0]=ren2[i].material.mainTexture;	
+						RC.Textures[0]=rends[i].material.mainTexture;	
 					}		
 							
 				 
 					
-					ren = new RenderTexture (ren2[i].material.mainTexture.width,ren2[i].material.mainTexture.height,24,RenderTextureFormat.Default);
+					ren = new RenderTexture (rends[i].material.mainTexture.width,rends[i].material.mainTexture.height,24,RenderTextureFormat.Default);
 					ren.name="TotalRen";
 					ren.wrapMode=TextureWrapMode.Repeat; 
 					
 					
 				
-					QuadRenderer.material.mainTexture = ren2[i].material.mainTexture;
+					QuadRenderer.material.mainTexture = rends[i].material.mainTexture;
 					
 					projector.material.SetTexture ("_Dec", Decal);
 					
 					newcam.targetTexture=ren;
 					newcam.Render ();		
-					if (ren2[i].material.mainTexture != RC.Textures[0]) 
-						Destroy (ren2[i].material.mainTexture );
+					if (rends[i].material.mainTexture != RC.Textures[0]) 
+						Destroy (rends[i].material.mainTexture );
 					
-					ren2[i].material.mainTexture =ren;
+					rends[i].material.mainTexture =ren;
 				  	
-					ren2[i].material.shader=shd;
+					rends[i].material.shader=shd;
 				}
 				else
 				{
 					if (RestorationNeed)
-				  		RC.Textures=new Texture[ren2[i].materials.Length];
+				  		RC.Textures=new Texture[rends[i].materials.Length];
 				      
 					
 					
 					List<Shader> shaders = new List<Shader>();
-					for (int j=0; j<ren2[i].materials.Length; j++)
+					for (int j=0; j<rends[i].materials.Length; j++)
 					{
-						shaders.Add (ren2[i].materials[j].shader);
+						shaders.Add (rends[i].materials[j].shader);
 					}					
 					
-					for (int j=0;j<ren2[i].materials.Length;j++)
+					for (int j=0;j<rends[i].materials.Length;j++)
 					{
-						Shader shd = ren2[i].materials[j].shader;			ren2[i].materials[j].shader=EmptyShader;									
+						Shader shd = rends[i].materials[j].shader;			rends[i].materials[j].shader=EmptyShader;									
 						
-						for (int k=0;k<ren2[i].materials.Length;k++)
+						for (int k=0;k<rends[i].materials.Length;k++)
 						{
-							if (ren2[i].materials[k] != ren2[i].materials[j])
+							if (rends[i].materials[k] != rends[i].materials[j])
 							{
-								ren2[i].materials[k].shader=IgnoreProjector;
+								rends[i].materials[k].shader=IgnoreProjector;
 							}
 						}
 						
-						if (!ren2[i].materials[j].mainTexture) ren2[i].materials[j].mainTexture=new Texture2D(512,512);
+						if (!rends[i].materials[j].mainTexture) rends[i].materials[j].mainTexture=new Texture2D(512,512);
 						
 						if (RestorationNeed)
 						{
-							RC.Textures[j]=ren2[i].materials[j].mainTexture;
+							RC.Textures[j]=rends[i].materials[j].mainTexture;
 							
 						}					
 						
-						ren = new RenderTexture (ren2[i].materials[j].mainTexture.width,ren2[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
+						ren = new RenderTexture (rends[i].materials[j].mainTexture.width,rends[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
 						ren.name="TotalRen";
 						ren.wrapMode=TextureWrapMode.Repeat; 
 						
-				 		QuadRenderer.material.mainTexture = ren2[i].materials[j].mainTexture;
+				 		QuadRenderer.material.mainTexture = rends[i].materials[j].mainTexture;
 						
 						projector.material.SetTexture ("_Dec", Decal);
 						
 						newcam.targetTexture=ren;
 						newcam.Render ();		
-						if (ren2[i].materials[j].mainTexture != RC.Textures[j]) Destroy (ren2[i].materials[j].mainTexture );
+						if (rends[i].materials[j].mainTexture != RC.Textures[j]) Destroy (rends[i].materials[j].mainTexture );
 						
-						ren2[i].materials[j].mainTexture =ren;
+						rends[i].materials[j].mainTexture =ren;
 						
 				  		
-						ren2[i].materials[j].shader=shd;				
+						rends[i].materials[j].shader=shd;				
 					}
 					
-					for (int j=0; j<ren2[i].materials.Length; j++)
+					for (int j=0; j<rends[i].materials.Length; j++)
 					{
-						ren2[i].materials[j].shader=shaders[j];
+						rends[i].materials[j].shader=shaders[j];
 					}
 					
 				}
 				newcam.enabled=false;
-				ren2[i].gameObject.layer=layer;
+				rends[i].gameObject.layer=layer;
 			}
 		}
 		
@@ -700,100 +700,100 @@ public static void 	FIX (	Renderer 	REN,
 	int igLayer=32;
 	projector.gameObject.layer = 31;
 	
-	Renderer[] ren2 = TargetGameObject.GetComponentsInChildren<Renderer> ();
+	Renderer[] rends = TargetGameObject.GetComponentsInChildren<Renderer> ();
 	
-	for (int i=0; i<ren2.Length; i++)
+	for (int i=0; i<rends.Length; i++)
 	{
-		if ((ren2[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, ren2[i].bounds))
+		if ((rends[i].GetComponent<IgnoreUVPaint>() == null) && GeometryUtility.TestPlanesAABB (frustumPlains, rends[i].bounds))
 		{
-			RC=ren2[i].GetComponent<RestoreContainer>();
-			int layer = ren2[i].gameObject.layer;
+			RC=rends[i].GetComponent<RestoreContainer>();
+			int layer = rends[i].gameObject.layer;
 			igLayer--;
-			ren2[i].gameObject.layer=igLayer;
+			rends[i].gameObject.layer=igLayer;
 			projector.ignoreLayers = ~(1 << igLayer);			  
 	 		newcam.cullingMask = (1<<31) | (1 <<igLayer);	  	
 						
 			
 			if (RC!=null)
 			{
-				if (ren2[i].materials.Length==1)
+				if (rends[i].materials.Length==1)
 				{
-					Shader shd = ren2[i].material.shader;ren2[i].material.shader=EmptyShader;				 
+					Shader shd = rends[i].material.shader;rends[i].material.shader=EmptyShader;				 
 										
 					
-					ren = new RenderTexture (ren2[i].material.mainTexture.width,ren2[i].material.mainTexture.height,24,RenderTextureFormat.Default);
+					ren = new RenderTexture (rends[i].material.mainTexture.width,rends[i].material.mainTexture.height,24,RenderTextureFormat.Default);
 					ren.name="TotalRen";
 					ren.wrapMode=TextureWrapMode.Repeat; 
 					
 				 	 
-					QuadRenderer.material.mainTexture = ren2[i].material.mainTexture;
+					QuadRenderer.material.mainTexture = rends[i].material.mainTexture;
 					
 					projector.material.SetTexture ("_Dec", Decal);
 					projector.material.SetTexture ("_OrigTex", RC.Textures[0]);	
 					
 					newcam.targetTexture=ren;
 					newcam.Render ();		
-					if (ren2[i].material.mainTexture != RC.Textures[0]) Destroy (ren2[i].material.mainTexture );
-					ren2[i].material.mainTexture =ren;
+					if (rends[i].material.mainTexture != RC.Textures[0]) Destroy (rends[i].material.mainTexture );
+					rends[i].material.mainTexture =ren;
 				  	
 					
-					ren2[i].material.shader=shd;	
+					rends[i].material.shader=shd;	
 					
 				}
 				else
 				{
 										
 					List<Shader> shaders = new List<Shader>();
-					for (int j=0; j<ren2[i].materials.Length; j++)
+					for (int j=0; j<rends[i].materials.Length; j++)
 					{
-						shaders.Add (ren2[i].materials[j].shader);
+						shaders.Add (rends[i].materials[j].shader);
 					}					
 					
-					for (int j=0;j<ren2[i].materials.Length;j++)
+					for (int j=0;j<rends[i].materials.Length;j++)
 					{
-						Shader shd = ren2[i].materials[j].shader;			ren2[i].materials[j].shader=EmptyShader;									
+						Shader shd = rends[i].materials[j].shader;			rends[i].materials[j].shader=EmptyShader;									
 						
-						for (int k=0;k<ren2[i].materials.Length;k++)
+						for (int k=0;k<rends[i].materials.Length;k++)
 						{
-							if (ren2[i].materials[k] != ren2[i].materials[j])
+							if (rends[i].materials[k] != rends[i].materials[j])
 							{
-								ren2[i].materials[k].shader=IgnoreProjector;
+								rends[i].materials[k].shader=IgnoreProjector;
 							}
 						}
 						
 						
 						
 												
-						ren = new RenderTexture (ren2[i].materials[j].mainTexture.width,ren2[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
+						ren = new RenderTexture (rends[i].materials[j].mainTexture.width,rends[i].materials[j].mainTexture.height,24,RenderTextureFormat.Default);
 						ren.name="TotalRen";
 						ren.wrapMode=TextureWrapMode.Repeat; 
 						
 					 
-						QuadRenderer.material.mainTexture = ren2[i].materials[j].mainTexture;
+						QuadRenderer.material.mainTexture = rends[i].materials[j].mainTexture;
 						
 						projector.material.SetTexture ("_Dec", Decal);
 						projector.material.SetTexture ("_OrigTex", RC.Textures[j]);	
 						
 						newcam.targetTexture=ren;
 						newcam.Render ();		
-						if (ren2[i].materials[j].mainTexture != RC.Textures[j]) Destroy (ren2[i].materials[j].mainTexture );
+						if (rends[i].materials[j].mainTexture != RC.Textures[j]) Destroy (rends[i].materials[j].mainTexture );
 						
-						ren2[i].materials[j].mainTexture =ren;
+						rends[i].materials[j].mainTexture =ren;
 			
 						
-						ren2[i].materials[j].shader=shd;				
+						rends[i].materials[j].shader=shd;				
 					}
 					
-					for (int j=0; j<ren2[i].materials.Length; j++)
+					for (int j=0; j<rends[i].materials.Length; j++)
 					{
-						ren2[i].materials[j].shader=shaders[j];
+						rends[i].materials[j].shader=shaders[j];
 					}
 					
 				}
 			}
 			
 			newcam.enabled=false;
-			ren2[i].gameObject.layer=layer;
+			rends[i].gameObject.layer=layer;
 		}
 	}
 	
@@ -864,7 +864,7 @@ public static void 	FIX (	Renderer 	REN,
 			FrameID=Time.frameCount;
 		}
 	
-		Material[] smds = null;
+		Material[] materials = null;
 
 		for (int i=0; i<rends.Length; i++)
 		{
@@ -878,19 +878,19 @@ public static void 	FIX (	Renderer 	REN,
 		 		newcam.cullingMask = (1 << 31) | (1 << igLayer);	 
 		 		
 		 		if (Edit_As_SharedMaterial)
-		 			smds = rends[i].sharedMaterials;
+		 			materials = rends[i].sharedMaterials;
 		 		else
-		 			smds = rends[i].materials;
+		 			materials = rends[i].materials;
 
 				if (RC!=null)
 				{
-					if (smds.Length==1)
+					if (materials.Length==1)
 					{
 						if ((RC.Texture_by_Property[0].ContainsKey(Shader_Property_Name)) && (RC.Texture_by_Property[0][Shader_Property_Name] != null))
 						{
-							Shader shd = smds[0].shader;smds[0].shader=EmptyShader;				 
+							Shader shd = materials[0].shader;materials[0].shader=EmptyShader;				 
 							
-							Texture Tex = smds[0].GetTexture(Shader_Property_Name);
+							Texture Tex = materials[0].GetTexture(Shader_Property_Name);
 							
 							ren = new RenderTexture (Tex.width,Tex.height,24,RenderTextureFormat.Default);
 							ren.name="TotalRen";
@@ -906,9 +906,9 @@ public static void 	FIX (	Renderer 	REN,
 							newcam.Render ();		
 							if (Tex != RC.Texture_by_Property[0][Shader_Property_Name]) 
 								Destroy (Tex );
-							smds[0].SetTexture (Shader_Property_Name,ren);	
+							materials[0].SetTexture (Shader_Property_Name,ren);	
 							
-							smds[0].shader=shd;	
+							materials[0].shader=shd;	
 						}
 						
 					}
@@ -916,22 +916,22 @@ public static void 	FIX (	Renderer 	REN,
 					{
 						
 						List<Shader> shaders = new List<Shader>();
-						for (int j=0; j<smds.Length; j++)
+						for (int j=0; j<materials.Length; j++)
 						{
-							shaders.Add (smds[j].shader);
+							shaders.Add (materials[j].shader);
 						}					
 						
-						for (int j=0;j<smds.Length;j++)
+						for (int j=0;j<materials.Length;j++)
 						{
 							if ((RC.Texture_by_Property[j].ContainsKey(Shader_Property_Name)) && (RC.Texture_by_Property[j][Shader_Property_Name] != null))
 							{
-								Shader shd = smds[j].shader;smds[j].shader=EmptyShader;									
-								Texture Tex = smds[j].GetTexture(Shader_Property_Name);	
-								for (int k=0;k<smds.Length;k++)
+								Shader shd = materials[j].shader;materials[j].shader=EmptyShader;									
+								Texture Tex = materials[j].GetTexture(Shader_Property_Name);	
+								for (int k=0;k<materials.Length;k++)
 								{
-									if (smds[k] != smds[j])
+									if (materials[k] != materials[j])
 									{
-										smds[k].shader=IgnoreProjector;
+										materials[k].shader=IgnoreProjector;
 									}
 								}
 								
@@ -951,16 +951,16 @@ public static void 	FIX (	Renderer 	REN,
 								if (Tex != RC.Texture_by_Property[j][Shader_Property_Name]) 
 									Destroy (Tex );
 								
-								smds[j].SetTexture (Shader_Property_Name,ren);
+								materials[j].SetTexture (Shader_Property_Name,ren);
 																
-								smds[j].shader=shd;										
+								materials[j].shader=shd;										
 							}	
 							
 							
 						}
-						for (int j=0; j<smds.Length; j++)
+						for (int j=0; j<materials.Length; j++)
 						{
-							smds[j].shader=shaders[j];
+							materials[j].shader=shaders[j];
 						}
 						
 					}
@@ -985,21 +985,21 @@ public static void 	FIX (	Renderer 	REN,
 	{
 		RestoreContainer[] RC=TargetGameObject.GetComponentsInChildren<RestoreContainer>();
 		
-		Material[] smrs = null;
+		Material[] materials = null;
 		for (int j=0;j<RC.Length;j++)
 		{
 			Renderer REN = RC[j].GetComponent<Renderer>();
 			
 		 	if (Edit_As_SharedMaterial)
-		 		smrs = REN.sharedMaterials;
+		 		materials = REN.sharedMaterials;
 		 	else
-		 		smrs = REN.materials;
+		 		materials = REN.materials;
 
-			for (int i=0; i<smrs.Length;i++)
+			for (int i=0; i<materials.Length;i++)
 			{
 				if ((RC[j].Texture_by_Property[i].ContainsKey(Shader_Property_Name)) && (RC[j].Texture_by_Property[i][Shader_Property_Name] != null))
 				{
-					Texture Tex=smrs[i].GetTexture(Shader_Property_Name);
+					Texture Tex=materials[i].GetTexture(Shader_Property_Name);
 					if (Tex.name.Equals ("TotalRen"))
 					{
 						RenderTexture.active = Tex as RenderTexture;
@@ -1031,27 +1031,27 @@ public static void 	FIX (	Renderer 	REN,
 	{
 		RestoreContainer[] RC=TargetGameObject.GetComponentsInChildren<RestoreContainer>();
 		
-		Material[] smrs = null;
+		Material[] materials = null;
 		for (int j=0;j<RC.Length;j++)
 		{
 			Renderer REN = RC[j].GetComponent<Renderer>();
 			
 		 	if (Edit_As_SharedMaterial)
-		 		smrs = REN.sharedMaterials;
+		 		materials = REN.sharedMaterials;
 		 	else
-		 		smrs = REN.materials;
+		 		materials = REN.materials;
 
-			for (int i=0; i<smrs.Length;i++)
+			for (int i=0; i<materials.Length;i++)
 			{
 				if ((RC[j].Texture_by_Property[i].ContainsKey(Shader_Property_Name)) && (RC[j].Texture_by_Property[i][Shader_Property_Name] != null))
 				{
-					Texture Tex=smrs[i].GetTexture(Shader_Property_Name);
+					Texture Tex=materials[i].GetTexture(Shader_Property_Name);
 					if (!Tex.name.Equals ("TotalRest"))
 					{
 						if (Tex.name.Equals ("TotalFor") || Tex.name.Equals ("TotalRen"))
 							Destroy (Tex);
 						Tex=RC[j].Texture_by_Property[i][Shader_Property_Name];
-						smrs[i].SetTexture (Shader_Property_Name,Tex);
+						materials[i].SetTexture (Shader_Property_Name,Tex);
 					}
 				}
 			}
@@ -1122,7 +1122,7 @@ public static void 	FIX (	Renderer 	REN,
 			FrameID=Time.frameCount;
 		}
 		
-		Material[] smds = null;
+		Material[] materials = null;
 		
 		for (int i=0; i<Renderers.Length; i++)
 		{
@@ -1135,9 +1135,9 @@ public static void 	FIX (	Renderer 	REN,
 		 		newcam.cullingMask = (1 << 31) | (1 << igLayer);
 		 		
 		 		if (Edit_As_SharedMaterial)
-		 			smds = Renderers[i].sharedMaterials;
+		 			materials = Renderers[i].sharedMaterials;
 		 		else
-		 			smds = Renderers[i].materials;
+		 			materials = Renderers[i].materials;
 				
 				bool RestorationNeed = false;
 				RestoreContainer RC=null;
@@ -1147,7 +1147,7 @@ public static void 	FIX (	Renderer 	REN,
 					RestorationNeed=true;
 				}
 				
-				if (smds.Length==1)
+				if (materials.Length==1)
 				{
 					if (RestorationNeed)
 					{
@@ -1162,16 +1162,16 @@ public static void 	FIX (	Renderer 	REN,
 							RC.Texture_by_Property[0].Add (Shader_Property_Name,null);
 					}
 					
-					if (smds[0].HasProperty(Shader_Property_Name))
+					if (materials[0].HasProperty(Shader_Property_Name))
 					{
-						Shader shd = smds[0].shader;
-						Texture Tex = smds[0].GetTexture(Shader_Property_Name);
-						smds[0].shader=EmptyShader;
+						Shader shd = materials[0].shader;
+						Texture Tex = materials[0].GetTexture(Shader_Property_Name);
+						materials[0].shader=EmptyShader;
 						
 						if (!Tex)
 						{
 							Tex=new Texture2D(512,512);
-							smds[0].SetTexture(Shader_Property_Name,Tex);
+							materials[0].SetTexture(Shader_Property_Name,Tex);
 						}
 						
 						if ((RC.Texture_by_Property[0].ContainsKey(Shader_Property_Name)) && (RC.Texture_by_Property[0][Shader_Property_Name] == null))
@@ -1192,8 +1192,8 @@ public static void 	FIX (	Renderer 	REN,
 						if (Tex != RC.Texture_by_Property[0][Shader_Property_Name]) 
 							Destroy (Tex );
 						
-						smds[0].SetTexture (Shader_Property_Name,ren);
-						smds[0].shader=shd;
+						materials[0].SetTexture (Shader_Property_Name,ren);
+						materials[0].shader=shd;
 						
 						if (!Shader_Propeties.Contains(Shader_Property_Name))
 							Shader_Propeties.Add (Shader_Property_Name);
@@ -1203,8 +1203,8 @@ public static void 	FIX (	Renderer 	REN,
 				{
 					if (RestorationNeed)
 					{
-						RC.Textures=new Texture[smds.Length];
-						for (int j=0; j<smds.Length; j++)
+						RC.Textures=new Texture[materials.Length];
+						for (int j=0; j<materials.Length; j++)
 						{
 							Dictionary<string, Texture> Tex_by_Name=new Dictionary<string, Texture>();
 							Tex_by_Name.Add (Shader_Property_Name,null);
@@ -1213,7 +1213,7 @@ public static void 	FIX (	Renderer 	REN,
 					}
 					else
 					{
-						for (int j=0; j<smds.Length; j++)
+						for (int j=0; j<materials.Length; j++)
 						{
 							if (!RC.Texture_by_Property[j].ContainsKey(Shader_Property_Name))
 								RC.Texture_by_Property[j].Add (Shader_Property_Name,null);
@@ -1221,30 +1221,30 @@ public static void 	FIX (	Renderer 	REN,
 					}
 					
 					List<Shader> shaders = new List<Shader>();
-					for (int j=0; j<smds.Length; j++)
+					for (int j=0; j<materials.Length; j++)
 					{
-						shaders.Add (smds[j].shader);
+						shaders.Add (materials[j].shader);
 					}
 					
-					for (int j=0;j<smds.Length;j++)
+					for (int j=0;j<materials.Length;j++)
 					{
-						if (smds[j].HasProperty(Shader_Property_Name))
+						if (materials[j].HasProperty(Shader_Property_Name))
 						{
-							Texture Tex = smds[j].GetTexture(Shader_Property_Name);
-							Shader shd = smds[j].shader;smds[j].shader=EmptyShader;
+							Texture Tex = materials[j].GetTexture(Shader_Property_Name);
+							Shader shd = materials[j].shader;materials[j].shader=EmptyShader;
 							
-							for (int k=0;k<smds.Length;k++)
+							for (int k=0;k<materials.Length;k++)
 							{
-								if (smds[k] != smds[j])
+								if (materials[k] != materials[j])
 								{
-									smds[k].shader=IgnoreProjector;
+									materials[k].shader=IgnoreProjector;
 								}
 							}
 							
 							if (!Tex)
 							{
 								Tex=new Texture2D(512,512);
-								smds[j].SetTexture(Shader_Property_Name,Tex);
+								materials[j].SetTexture(Shader_Property_Name,Tex);
 							}
 							
 							if ((RC.Texture_by_Property[j].ContainsKey(Shader_Property_Name)) && (RC.Texture_by_Property[j][Shader_Property_Name] == null))
@@ -1265,12 +1265,12 @@ public static void 	FIX (	Renderer 	REN,
 							if (Tex != RC.Texture_by_Property[j][Shader_Property_Name]) 
 								Destroy (Tex );
 							
-							smds[j].SetTexture (Shader_Property_Name,ren);
-							smds[j].shader=shd;
+							materials[j].SetTexture (Shader_Property_Name,ren);
+							materials[j].shader=shd;
 							
-							for (int k=0; k<smds.Length; k++)
+							for (int k=0; k<materials.Length; k++)
 							{
-								smds[k].shader=shaders[k];
+								materials[k].shader=shaders[k];
 							}
 							
 							if (!Shader_Propeties.Contains(Shader_Property_Name))
