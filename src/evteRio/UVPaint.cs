@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using evteRio;
 using System.IO;
 namespace evteRio
 {
