@@ -850,15 +850,12 @@ public static void 	FIX (	Renderer 	REN,
 		
 		Renderer[] rends = TargetGameObject.GetComponentsInChildren<Renderer> ();
 		
-		Matrix4x4 ShadowProj=(Matrix4x4.identity);
-	  	
 		if (Time.frameCount!=FrameID)
 		{
 			newcam.cullingMask=-1;
 		    newcam.targetTexture = depth_Texture;
 			newcam.Render();
-			ShadowProj= texMatrix * newcam.projectionMatrix * newcam.worldToCameraMatrix;
-			Shader.SetGlobalMatrix("_ShadowProjectionMatrix", ShadowProj);
+			Shader.SetGlobalMatrix("_ShadowProjectionMatrix", texMatrix * newcam.projectionMatrix * newcam.worldToCameraMatrix);
 			Shader.SetGlobalTexture ("_ShadowMapTex",depth_Texture);
 			FrameID=Time.frameCount;
 		}
@@ -1108,15 +1105,12 @@ public static void 	FIX (	Renderer 	REN,
 		int igLayer=32;
 		projector.gameObject.layer = 31;
 		
-		Matrix4x4 ShadowProj=(Matrix4x4.identity);
-		
 		if (!is_TwoSided && Time.frameCount!=FrameID)
 		{
 			newcam.cullingMask=-1;
 		    newcam.targetTexture = depth_Texture;
 			newcam.Render();
-			ShadowProj= texMatrix * newcam.projectionMatrix * newcam.worldToCameraMatrix;
-			Shader.SetGlobalMatrix("_ShadowProjectionMatrix", ShadowProj);
+			Shader.SetGlobalMatrix("_ShadowProjectionMatrix", texMatrix * newcam.projectionMatrix * newcam.worldToCameraMatrix);
 			Shader.SetGlobalTexture ("_ShadowMapTex",depth_Texture);
 			FrameID=Time.frameCount;
 		}
